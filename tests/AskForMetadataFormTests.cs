@@ -155,7 +155,7 @@ public class AskForMetadataFormTests : IDisposable
 			// The combo box goes last: Mono raises no TextChanged when its text returns to the selected item.
 			foreach (string name in new[] {"textBoxName", "textBoxVorname", "textBoxBeschr", "comboBoxClassif"})
 			{
-				Control field = form.Controls.Find(name, true)[0];
+				Control field = Field<Control>(form, name);
 				string text = field.Text;
 				Assert.True(ok.Enabled, name);
 				field.Text = " ";
@@ -248,10 +248,10 @@ public class AskForMetadataFormTests : IDisposable
 			host.Controls.Add(about);
 			about.ApplicationTitle = "Ask for Metadata";
 			about.ApplicationVersion = "1.2.0.0";
-			Assert.Equal("Ask for Metadata", host.Controls.Find("LAppTitle", true)[0].Text);
-			Assert.Equal("v. 1.2.0.0", host.Controls.Find("LAppVers", true)[0].Text);
+			Assert.Equal("Ask for Metadata", Field<Label>(host, "LAppTitle").Text);
+			Assert.Equal("v. 1.2.0.0", Field<Label>(host, "LAppVers").Text);
 			about.ApplicationVersion = "";
-			Assert.Equal(" ", host.Controls.Find("LAppVers", true)[0].Text);
+			Assert.Equal(" ", Field<Label>(host, "LAppVers").Text);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.IO;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
+using PdfSharp.Pdf.Security;
 
 namespace GdPicture10
 {
@@ -163,10 +164,11 @@ namespace GdPicture10
 			{
 				if (granted[i]) permissions |= (int)rights[i];
 			}
-			doc.SecurityHandler.UserPassword = userPassword;
-			doc.SecurityHandler.OwnerPassword = ownerPassword;
-			doc.SecurityHandler.SetEncryptionToV2With128Bits();
-			doc.SecurityHandler.Elements.SetInteger("/P", permissions);
+			PdfStandardSecurityHandler handler = doc.SecurityHandler;
+			handler.UserPassword = userPassword;
+			handler.OwnerPassword = ownerPassword;
+			handler.SetEncryptionToV2With128Bits();
+			handler.Elements.SetInteger("/P", permissions);
 			doc.Save(path);
 			return GdPictureStatus.OK;
 		}
