@@ -170,7 +170,10 @@ namespace AskForMetadata
 			return doc.OuterXml;
 		}
 
-		private void SaveWithPsw(string pdfPath, GdPicturePDF pdf)
+		/// <summary>
+		/// Returns the save's status; a save that throws leaves WrongState.
+		/// </summary>
+		private GdPictureStatus SaveWithPsw(string pdfPath, GdPicturePDF pdf)
 		{
 			bool allowPrinting = pdf.GetRight(PdfRight.PdfRightCanPrint);
 			bool allowMod = pdf.GetRight(PdfRight.PdfRightCanCopy);
@@ -190,6 +193,7 @@ namespace AskForMetadata
 			catch
 			{
 			}
+			return rv;
 		}
 
 		/// <summary>
@@ -238,8 +242,9 @@ namespace AskForMetadata
 						pdf.EmbedFile(path, "Ask for Metadata Plugin", "Ask for Metadata Plugin");
 					}
 					// The PDF is saved and closed before the trigger file is written, so an
-					// existing .sem file follows a finished save.
-					SaveWithPsw(pdfPath, pdf);
+					// existing .sem file follows a finished save. A failed save writes none.
+					GdPictureStatus saved = SaveWithPsw(pdfPath, pdf);
+					if (saved != GdPictureStatus.OK) throw new IOException("Das PDF konnte nicht gespeichert werden: " + saved);
 					pdf.CloseDocument();
 					System.IO.File.Delete(path);
 					// Replaces the last three characters, so "a.pdf" becomes "a.sem". This relies
@@ -252,6 +257,8 @@ namespace AskForMetadata
 				}
 				catch (Exception ex)
 				{
+					pdf.CloseDocument();
+					if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
 					MessageBox.Show(ex.Message);
 				}
 			}

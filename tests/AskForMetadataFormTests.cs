@@ -128,7 +128,7 @@ public class AskForMetadataFormTests : IDisposable
 	}
 
 	[Fact]
-	public void OkLeavesAFileThatIsNoPdfUnchanged()
+	public void OkWritesNoTriggerWhenTheLoadOrSaveFails()
 	{
 		string path = Path.Combine(dir, "printed.pdf");
 		File.WriteAllText(path, "no pdf");
@@ -136,6 +136,28 @@ public class AskForMetadataFormTests : IDisposable
 
 		Assert.Equal("no pdf", File.ReadAllText(path));
 		Assert.False(File.Exists(Path.Combine(dir, "printed.sem")));
+
+		// A save that fails shows its error and writes no trigger file.
+		path = MakePdf();
+		List<Form> boxes = new List<Form>();
+		Timer timer = new Timer {Interval = 100};
+		timer.Tick += delegate
+		{
+			foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !(f is AskForMetadataForm)).ToList())
+			{
+				boxes.Add(box);
+				box.Close();
+			}
+		};
+		using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+		{
+			timer.Start();
+			ClickOK(path);
+			timer.Dispose();
+		}
+		Assert.Single(boxes);
+		Assert.False(File.Exists(Path.Combine(dir, "printed.sem")));
+		Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "printed.xml")));
 	}
 
 	[Fact]
