@@ -109,8 +109,11 @@ namespace AskForMetadata
 			// The light colour is two thirds background plus one third white. A red value of 120
 			// gives (240+255)/3 = 165.
 			Color lightColor = Color.FromArgb((2 * BackColor.R + 255) / 3, (2 * BackColor.G + 255) / 3, (2 * BackColor.B + 255) / 3);
-			e.Graphics.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(this.ClientRectangle, 
-				lightColor, BackColor, System.Drawing.Drawing2D.LinearGradientMode.ForwardDiagonal), this.ClientRectangle);
+			using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(this.ClientRectangle,
+				lightColor, BackColor, System.Drawing.Drawing2D.LinearGradientMode.ForwardDiagonal))
+			{
+				e.Graphics.FillRectangle(brush, this.ClientRectangle);
+			}
 		}
 
 		private void buttonCancel_Click(object sender, System.EventArgs e)
