@@ -179,19 +179,19 @@ namespace AskForMetadata
 		private GdPictureStatus SaveWithPsw(string pdfPath, GdPicturePDF pdf)
 		{
 			bool allowPrinting = pdf.GetRight(PdfRight.PdfRightCanPrint);
-			bool allowMod = pdf.GetRight(PdfRight.PdfRightCanCopy);
-			bool allowCopy = pdf.GetRight(PdfRight.PdfRightCanModify);
+			bool allowCopy = pdf.GetRight(PdfRight.PdfRightCanCopy);
+			bool allowMod = pdf.GetRight(PdfRight.PdfRightCanModify);
 			bool allowAnnotation = pdf.GetRight(PdfRight.PdfRightCanAddNotes);
 			bool allowForms = pdf.GetRight(PdfRight.PdfRightCanFillFields);
 			bool allowExtract = pdf.GetRight(PdfRight.PdfRightCanCopyAccess);
-			bool allowModify = pdf.GetRight(PdfRight.PdfRightCanAssemble);
+			bool allowAssemble = pdf.GetRight(PdfRight.PdfRightCanAssemble);
 			bool allowPrintHQ = pdf.GetRight(PdfRight.PdfRightCanPrintFull);
 			GdPictureStatus rv = GdPictureStatus.WrongState;
 			try
 			{
 				rv = pdf.SaveToFile(pdfPath, PdfEncryption.PdfEncryption128BitRC4, "PDF_PASSWORD_PLACEHOLDER", "",
-					allowPrinting, allowMod, allowCopy, allowAnnotation,
-					allowForms, allowExtract, allowModify, allowPrintHQ);
+					allowPrinting, allowCopy, allowMod, allowAnnotation,
+					allowForms, allowExtract, allowAssemble, allowPrintHQ);
 			}
 			catch
 			{
