@@ -293,7 +293,7 @@ namespace AskForMetadata
 			}
 			try
 			{
-				DateTime dummy = DateTime.ParseExact(editDate.Text, "dd.MM.yyyy", null);
+				DateTime.ParseExact(editDate.Text, "dd.MM.yyyy", null);
 			}
 			catch
 			{
